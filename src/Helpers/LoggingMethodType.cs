@@ -1,0 +1,13 @@
+using System.Diagnostics;
+using log4net;
+using log4net.Appender;
+
+namespace OCRReaderDesktopApp.Helpers
+{
+    public enum LoggingMethodType
+    {
+        Debug,
+        Info,
+        None
+    }
+}

@@ -1,0 +1,7 @@
+namespace OCRReaderDesktopApp.Model
+{    
+    internal class LanguageModel
+    {
+        public string LanguageCode { get; set; }
+    }
+}
