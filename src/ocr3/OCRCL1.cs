@@ -376,8 +376,8 @@ namespace ocr3
             {
                 try
                 {
-                    parserResult = OCRParser.ParseImage(scaledBitmap, fileDetails.Language.LanguageCode, isTextParsing: true,
-                                             isTextOverlay: true, isOCREngine2: 0, isDetectOrientation: false, minTextAngle: 2, isOneColumnOnly: fileDetails.IsOneColumnOnly);
+                    parserResult = OCRParser.ParseImage(scaledBitmap, fileDetails.Language.LanguageCode, isOverlayRequired: true,
+                                             isOverlayAllowedByApp: true, isOneColumnOnly: fileDetails.IsOneColumnOnly);
                 }
                 catch (Exception e)
                 {

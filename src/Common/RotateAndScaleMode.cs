@@ -1,0 +1,9 @@
+namespace Common
+{
+    /// <summary>
+    /// How a file's image is rotated and scaled before it is read.
+    /// </summary>
+    public enum RotateAndScaleMode
+    {
+    }
+}
