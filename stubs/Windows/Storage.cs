@@ -20,6 +20,11 @@ namespace Windows.Storage
         ReplaceExisting
     }
 
+    public enum NameCollisionOption
+    {
+        ReplaceExisting
+    }
+
     public sealed class StorageFile
     {
         private StorageFile(string path)
@@ -63,13 +68,14 @@ namespace Windows.Storage
         }
 
         /// <summary>
-        /// Renames the file within its folder.
+        /// Renames the file within its folder, replacing a file of that name.
         /// </summary>
-        public Task RenameAsync(string desiredName)
+        public Task RenameAsync(string desiredName, NameCollisionOption option)
         {
             return Task.Run(() =>
             {
                 string newPath = System.IO.Path.Combine(System.IO.Path.GetDirectoryName(Path), desiredName);
+                File.Delete(newPath);
                 File.Move(Path, newPath);
                 Path = newPath;
             });
