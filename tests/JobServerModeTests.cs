@@ -1,6 +1,7 @@
 using System;
 using System.IO;
 using System.Linq;
+using System.Threading.Tasks;
 using Newtonsoft.Json.Linq;
 using OCRJobServer;
 using OCRReaderDesktopApp.Accessor;
@@ -84,11 +85,11 @@ namespace OCRReader.Tests
         }
 
         [Fact]
-        public void GetFileSlotFailsOverFromUnreachablePrio1ToPrio2()
+        public async Task GetFileSlotFailsOverFromUnreachablePrio1ToPrio2()
         {
             TestImages.Draw(Path.Combine(_ServerFolder, "queue", "letter.png"), 100, 60, "Letter");
 
-            var files = APIAccessor.GetFileSlot(false).GetAwaiter().GetResult();
+            var files = await APIAccessor.GetFileSlot(false);
 
             Assert.Equal("/files/letter.png", files.Single().FilePath);
             Assert.Equal(_Prio2URL, APIAccessor.API1BaseURLToUse);

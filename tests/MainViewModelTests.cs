@@ -17,7 +17,9 @@ namespace OCRReader.Tests
 
             viewModel.StartStopProcessing.Execute(null);
             Assert.Equal(Constants._STOP_PROCESSING, viewModel.ButtonText);
-            TestImages.Draw(Path.Combine(folder, "note.png"), 100, 60, "Short note");
+            // Drawn beside the folder and moved in whole, so the running worker never sees half a file.
+            TestImages.Draw(folder + ".png", 100, 60, "Short note");
+            File.Move(folder + ".png", Path.Combine(folder, "note.png"));
             Assert.True(SpinWait.SpinUntil(() => viewModel.ImagesProcessed == 1, TimeSpan.FromSeconds(60)));
             viewModel.StartStopProcessing.Execute(null);
             Assert.Equal(Constants._CANCELLING, viewModel.ButtonText);

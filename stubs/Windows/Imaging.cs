@@ -87,7 +87,8 @@ namespace Windows.Graphics.Imaging
             {
                 MemoryStream data = new MemoryStream();
                 ((RandomAccessStream)stream).Stream.CopyTo(data);
-                using (Image image = Image.FromStream(new MemoryStream(data.ToArray())))
+                data.Position = 0;
+                using (Image image = Image.FromStream(data))
                 {
                     return new BitmapDecoder(data.ToArray(), image.Size);
                 }

@@ -21,6 +21,10 @@ namespace Windows.Media.Ocr
             { "zh-Hant", "chi_tra" }
         };
 
+        // The first line of the list names the data folder; each further line is one language.
+        private static readonly Lazy<List<string>> _InstalledCodes = new Lazy<List<string>>(() =>
+            ExternalTool.Run("tesseract", "--list-langs").Split('\n').Skip(1).Select(x => x.Trim()).Where(x => x.Length > 0).ToList());
+
         private readonly string _Code;
 
         private OcrEngine(string code)
@@ -40,7 +44,7 @@ namespace Windows.Media.Ocr
         {
             get
             {
-                return InstalledCodes().Select(ToLanguageTag).Where(x => x != null).Select(x => new Language(x)).ToList();
+                return _InstalledCodes.Value.Select(ToLanguageTag).Where(x => x != null).Select(x => new Language(x)).ToList();
             }
         }
 
@@ -49,7 +53,7 @@ namespace Windows.Media.Ocr
         /// </summary>
         public static bool IsLanguageSupported(Language language)
         {
-            return InstalledCodes().Contains(ToTesseractCode(language.LanguageTag));
+            return _InstalledCodes.Value.Contains(ToTesseractCode(language.LanguageTag));
         }
 
         /// <summary>
@@ -102,12 +106,6 @@ namespace Windows.Media.Ocr
                     double.Parse(cells[7], CultureInfo.InvariantCulture), double.Parse(cells[8], CultureInfo.InvariantCulture), double.Parse(cells[9], CultureInfo.InvariantCulture))));
             }
             return new OcrResult(lines);
-        }
-
-        private static List<string> InstalledCodes()
-        {
-            // The first line names the data folder; each further line is one language.
-            return ExternalTool.Run("tesseract", "--list-langs").Split('\n').Skip(1).Select(x => x.Trim()).Where(x => x.Length > 0).ToList();
         }
 
         private static string ToTesseractCode(string languageTag)

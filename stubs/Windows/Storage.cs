@@ -27,7 +27,7 @@ namespace Windows.Storage
 
     public sealed class StorageFile
     {
-        private StorageFile(string path)
+        internal StorageFile(string path)
         {
             Path = System.IO.Path.GetFullPath(path);
         }
@@ -192,7 +192,7 @@ namespace Windows.Storage.Search
                 .OrderBy(x => x, System.StringComparer.Ordinal)
                 .Skip((int)startIndex)
                 .Take((int)System.Math.Min(maxNumberOfItems, int.MaxValue))
-                .Select(x => StorageFile.GetFileFromPathAsync(x).Result)
+                .Select(x => new StorageFile(x))
                 .ToList());
         }
     }
