@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.ComponentModel;
 using System.IO;
-using System.Linq;
 using Common;
 using Newtonsoft.Json;
 using OCRReaderDesktopApp.Accessor;
