@@ -1,7 +1,10 @@
 using System;
+using System.Diagnostics;
 using System.IO;
 using System.Linq;
+using System.Net;
 using System.Threading.Tasks;
+using Common;
 using Newtonsoft.Json.Linq;
 using OCRJobServer;
 using OCRReaderDesktopApp.Accessor;
@@ -46,6 +49,7 @@ namespace OCRReader.Tests
             Assert.False((bool)result["IsErrored"]);
             Assert.Equal("Dear reader, this is a letter\nwritten in plain English\n", (string)result["FileParseResults"][0]["ParsedText"]);
             Assert.Equal(1, (int)result["FileParseResults"][0]["FileId"]);
+            Assert.False(ServicePointManager.SecurityProtocol.HasFlag(SecurityProtocolType.Ssl3));
         }
 
         [Fact]
@@ -67,6 +71,27 @@ namespace OCRReader.Tests
 
             Assert.True((bool)result["IsErrored"]);
             Assert.StartsWith("Unable to process the file.", (string)result["ErrorMessage"]);
+        }
+
+        [Fact]
+        public void PostsErroredResultWhenTheServerCannotSendTheFile()
+        {
+            // The queued link's target is gone, so the server answers the download with an error status.
+            Process.Start("ln", "-s /tmp/ocr-reader-tests/gone.png " + Path.Combine(_ServerFolder, "queue", "gone.png")).WaitForExit();
+
+            JObject result = ProcessQueuedFile();
+
+            Assert.True((bool)result["IsErrored"]);
+            Assert.StartsWith("Unable to process the file. Please check if the file has sufficient permissions", (string)result["ErrorMessage"]);
+            Assert.Empty(Directory.GetFiles("/tmp/ocr-reader-tests/images"));
+        }
+
+        [Fact]
+        public async Task UpdateFileResultFailsWhenTheServerIsUnreachable()
+        {
+            APIAccessor.API2BaseURLToUse = "http://localhost:5391";
+
+            await Assert.ThrowsAnyAsync<Exception>(() => APIAccessor.UpdateFileResult(new UpdateFileResultsModel { FileId = 1 }, false));
         }
 
         [Fact]

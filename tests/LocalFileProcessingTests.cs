@@ -1,7 +1,13 @@
+using System;
+using System.Diagnostics;
 using System.IO;
 using System.Linq;
+using System.Reflection;
 using OCRReaderDesktopApp.Business;
 using OCRReaderDesktopApp.Helpers;
+using Windows.Graphics.Imaging;
+using Windows.Storage;
+using Windows.Storage.Streams;
 using Xunit;
 
 namespace OCRReader.Tests
@@ -54,6 +60,43 @@ namespace OCRReader.Tests
             Assert.Contains("Parse Result For Page/Image 2", result);
             Assert.Contains("Second page says goodbye", result);
             Assert.Equal(new[] { "report_Processed.pdf", "report_Result.txt" }, Directory.GetFiles(folder).Select(Path.GetFileName).OrderBy(x => x, System.StringComparer.Ordinal));
+        }
+
+        [Fact]
+        public void KeepsCheckingWhileTheImagesFolderCannotBeMade()
+        {
+            string folder = TestImages.CleanImagesFolder();
+            Directory.Delete(folder);
+            File.WriteAllText(folder, "a file where the images folder should be");
+            // No pause between the checks, so that each error comes round at once.
+            FieldInfo coolingPeriod = typeof(Settings).GetField("_CoolingPeriod", BindingFlags.NonPublic | BindingFlags.Static);
+            coolingPeriod.SetValue(null, "0");
+            try
+            {
+                Stopwatch watch = Stopwatch.StartNew();
+                WorkerRunner.RunUntil(new LocalFileProcessingHandler(), () => watch.Elapsed > TimeSpan.FromSeconds(10));
+            }
+            finally
+            {
+                coolingPeriod.SetValue(null, null);
+                File.Delete(folder);
+            }
+        }
+
+        [Fact]
+        public async System.Threading.Tasks.Task ScaledImagePartGivesItsWordsTheSameOffsetAsItsLine()
+        {
+            string image = Path.Combine(TestImages.CleanImagesFolder(), "word.png");
+            TestImages.Draw(image, 100, 60, "Offset");
+            StorageFile file = await StorageFile.GetFileFromPathAsync(image);
+            using (IRandomAccessStream stream = await file.OpenAsync(FileAccessMode.Read))
+            using (SoftwareBitmap bitmap = await (await BitmapDecoder.CreateAsync(stream)).GetSoftwareBitmapAsync())
+            {
+                Line line = OCRParser.ParseImage(bitmap, "en", true, true, 1000, true, 2.0).TextOverlay.Lines.Single();
+
+                Assert.InRange(line.MinTop, 1000, 1050);
+                Assert.Equal(line.MinTop, line.Words.Single().Top);
+            }
         }
 
         [Fact]

@@ -261,16 +261,16 @@ namespace OCRReaderDesktopApp.Accessor
                 using (HttpClient client = new HttpClient())
                 {
                     Uri updateFileURI = new Uri(API2BaseURLToUse + UpdateFileParseResultPath);
-                    await client.PostAsync(updateFileURI, new StringContent(JsonConvert.SerializeObject(updateFileResultModel), Encoding.UTF8, "application/json"));
+                    (await client.PostAsync(updateFileURI, new StringContent(JsonConvert.SerializeObject(updateFileResultModel), Encoding.UTF8, "application/json"))).EnsureSuccessStatusCode();
                 }
             }
             catch (OutOfMemoryException)
             {
-
+                throw;
             }
             catch (Exception)
             {
-
+                throw;
             }
 
             return false;

@@ -21,58 +21,60 @@ namespace OCRReaderDesktopApp.Business
 
         public override void StartProcessingFiles(BackgroundWorker worker)
         {
-            try
+            while (!worker.CancellationPending)
             {
-                List<string> _allowedExtensions = Settings.AllowedExtensions.Split(',').ToList();
-
-
-                while (!worker.CancellationPending)
+                try
                 {
-                    _Worker = worker;
-                    UpdateProgress(false, "Checking for files in local images folder ...", "Idle");
+                    List<string> _allowedExtensions = Settings.AllowedExtensions.Split(',').ToList();
 
-                    QueryOptions queryOptions = new QueryOptions(CommonFileQuery.DefaultQuery, _allowedExtensions);
-                    IReadOnlyList<StorageFile> localFiles = ImagesFolder.CreateFileQueryWithOptions(queryOptions).GetFilesAsync(0, _maxNoOfFilesAtATime).AsTask().GetAwaiter().GetResult();
 
-                    if (localFiles != null && localFiles.Count > 0)
+                    while (!worker.CancellationPending)
                     {
+                        _Worker = worker;
+                        UpdateProgress(false, "Checking for files in local images folder ...", "Idle");
 
-                        for (int i = 0; i < localFiles.Count; i++)
+                        QueryOptions queryOptions = new QueryOptions(CommonFileQuery.DefaultQuery, _allowedExtensions);
+                        IReadOnlyList<StorageFile> localFiles = ImagesFolder.CreateFileQueryWithOptions(queryOptions).GetFilesAsync(0, _maxNoOfFilesAtATime).AsTask().GetAwaiter().GetResult();
+
+                        if (localFiles != null && localFiles.Count > 0)
                         {
-                            StorageFile sf = localFiles[i];
-                            if (!sf.Name.Contains("UnderProcessing") && !sf.Name.Contains("Processed") && !sf.Name.Contains("Error") )
+
+                            for (int i = 0; i < localFiles.Count; i++)
                             {
+                                StorageFile sf = localFiles[i];
+                                if (!sf.Name.Contains("UnderProcessing") && !sf.Name.Contains("Processed") && !sf.Name.Contains("Error") )
+                                {
 
-                                string fileNameWOExtension = Path.GetFileNameWithoutExtension(sf.Name);
-                                string ext = Path.GetExtension(sf.Name);
+                                    string fileNameWOExtension = Path.GetFileNameWithoutExtension(sf.Name);
+                                    string ext = Path.GetExtension(sf.Name);
 
-                                string languageCode = CommonMethods.ExtractLanguageCodeFromFileName(fileNameWOExtension);
-                                bool isOverlayReq = CommonMethods.IsOverlayRequiredForFile(fileNameWOExtension);
-                                string actualFileName = fileNameWOExtension.Split('#')[0];
-                                FileDetailsModel file = new FileDetailsModel();
-                                file.AllowedPages = 999;
-                                file.FilePath = sf.Path;
-                                file.IsOverlayRequired = isOverlayReq;
-                                file.Language = new LanguageModel { LanguageCode = languageCode };
+                                    string languageCode = CommonMethods.ExtractLanguageCodeFromFileName(fileNameWOExtension);
+                                    bool isOverlayReq = CommonMethods.IsOverlayRequiredForFile(fileNameWOExtension);
+                                    string actualFileName = fileNameWOExtension.Split('#')[0];
+                                    FileDetailsModel file = new FileDetailsModel();
+                                    file.AllowedPages = 999;
+                                    file.FilePath = sf.Path;
+                                    file.IsOverlayRequired = isOverlayReq;
+                                    file.Language = new LanguageModel { LanguageCode = languageCode };
 
-                                UpdateFileResultsModel updateFileResult = new UpdateFileResultsModel();
-                                ProcessFileForParsing(sf, file, ext, ref updateFileResult);
+                                    UpdateFileResultsModel updateFileResult = new UpdateFileResultsModel();
+                                    ProcessFileForParsing(sf, file, ext, ref updateFileResult);
 
-                                WriteResultsInFile(fileNameWOExtension, updateFileResult);
+                                    WriteResultsInFile(fileNameWOExtension, updateFileResult);
+                                }
                             }
                         }
-                    }
 
+                        Task.Delay(Convert.ToInt32(Settings.CoolingPeriod)).GetAwaiter().GetResult();
+                    }
+                }
+                catch (Exception exc)
+                {
+                    Logger.WriteInformationLog("Fatal error occurred in processing the files. Restarting the process...");
+                    Logger.WriteErrorLog(exc);
+                    UpdateProgress(false, "Error occurred. Restarting processing. Check logs for details...", "idle");
                     Task.Delay(Convert.ToInt32(Settings.CoolingPeriod)).GetAwaiter().GetResult();
                 }
-            }
-            catch (Exception exc)
-            {
-                Logger.WriteInformationLog("Fatal error occurred in processing the files. Restarting the process...");
-                Logger.WriteErrorLog(exc);
-                UpdateProgress(false, "Error occurred. Restarting processing. Check logs for details...", "idle");
-                Task.Delay(Convert.ToInt32(Settings.CoolingPeriod)).GetAwaiter().GetResult();
-                StartProcessingFiles(worker);
             }
         }
 

@@ -308,7 +308,7 @@ namespace OCRReaderDesktopApp.Helpers
             Word overlayWord = new Word
             {
                 Left = isImageScaled?resultWord.BoundingRect.Left/scalingFactor:resultWord.BoundingRect.Left,
-                Top = isImageScaled? (resultWord.BoundingRect.Top + minTop) / scalingFactor: resultWord.BoundingRect.Top + minTop,
+                Top = isImageScaled? resultWord.BoundingRect.Top / scalingFactor + minTop: resultWord.BoundingRect.Top + minTop,
                 Height = isImageScaled? resultWord.BoundingRect.Height / scalingFactor : resultWord.BoundingRect.Height,
                 Width = isImageScaled? resultWord.BoundingRect.Width / scalingFactor:  resultWord.BoundingRect.Width,
                 WordText = resultWord.Text
