@@ -13,11 +13,20 @@ namespace OCRReader.Tests
 
         private static int RunOcr3(out string output, params string[] arguments)
         {
+            return RunOcr3WithLang(null, out output, arguments);
+        }
+
+        private static int RunOcr3WithLang(string lang, out string output, params string[] arguments)
+        {
             ProcessStartInfo startInfo = new ProcessStartInfo("mono", "\"" + Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "ocr3.exe") + "\" " + string.Join(" ", arguments.Select(x => "\"" + x + "\"")))
             {
                 UseShellExecute = false,
                 RedirectStandardOutput = true
             };
+            if (lang != null)
+            {
+                startInfo.EnvironmentVariables["LANG"] = lang;
+            }
             using (Process process = Process.Start(startInfo))
             {
                 output = process.StandardOutput.ReadToEnd();
@@ -51,7 +60,8 @@ namespace OCRReader.Tests
             string logFile = Path.Combine(_Folder, "page-log.txt");
             TestImages.Draw(image, 200, 80, "Hello World from OCR", "Second line of text");
 
-            int exitCode = RunOcr3(out _, image, outFile, "eng", logFile);
+            // A culture whose decimal separator is a comma still gets JSON numbers with a point.
+            int exitCode = RunOcr3WithLang("de_DE.UTF-8", out _, image, outFile, "eng", logFile);
 
             Assert.Equal(0, exitCode);
             JObject result = (JObject)JObject.Parse(File.ReadAllText(outFile))["ParsedResults"][0];
@@ -88,6 +98,21 @@ namespace OCRReader.Tests
             Assert.Equal(256 - 33, RunOcr3(out _, image, "echo"));
             Assert.Equal(256 - 100, RunOcr3(out _, Path.Combine(_Folder, "missing.png"), "echo", "eng"));
             Assert.Equal(256 - 50, RunOcr3(out _, image, "echo", "xyz"));
+            Assert.Equal(256 - 20, RunOcr3(out _, image, Path.Combine(_Folder, "missing", "codes.json"), "eng"));
+        }
+
+        [Fact]
+        public void WritesTheErrorOfCorruptImageIntoJson()
+        {
+            Directory.CreateDirectory(_Folder);
+            string image = Path.Combine(_Folder, "corrupt.png");
+            File.WriteAllText(image, "no image in here");
+
+            RunOcr3(out string output, image, "echo", "eng");
+
+            JToken result = JObject.Parse(output)["ParsedResults"][0];
+            Assert.Equal("Please check the image. The image is corrupt.", (string)result["ErrorMessage"]);
+            Assert.Null((string)result["ParsedText"]);
         }
     }
 }

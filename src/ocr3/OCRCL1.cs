@@ -5,6 +5,7 @@ using OCRReaderDesktopApp.Model;
 using System;
 using System.Collections.Generic;
 using System.Drawing;
+using System.Globalization;
 using System.IO;
 using System.IO.Compression;
 using System.Linq;
@@ -28,7 +29,7 @@ namespace ocr3
         {
             //if you want no decimal places, use "0"
             //see https://msdn.microsoft.com/en-us/library/dwhawy9k(v=vs.110).aspx for difference formatting options
-            writer.WriteRawValue(value.ToString("0.##")); 
+            writer.WriteRawValue(value.ToString("0.##", CultureInfo.InvariantCulture)); 
         }
     }
 
@@ -440,7 +441,7 @@ namespace ocr3
 
                 // now with the OCR result inside,  we need to make a plain standard OCR.space result out of it
 
-                var textOverlay = JsonConvert.DeserializeObject<Overlay2>(pRes.ParsedJSON);
+                var textOverlay = pRes.ParsedJSON != null ? JsonConvert.DeserializeObject<Overlay2>(pRes.ParsedJSON) : new Overlay2();
 
                 var OCRResult = new OCRParsedResult2();
                 OCRResult.ParsedResults = new List<FileParsedResultBase2>();
@@ -450,7 +451,7 @@ namespace ocr3
 
 
                 result.ParsedText = pRes.ParsedText;
-                result.ErrorMessage = "eee";
+                result.ErrorMessage = pRes.ErrorMessage;
                 result.ErrorDetails = pRes.ErrorDetails;
                 stopwatchRemote.Stop();
                 OCRResult.ProcessingTimeInMilliseconds = stopwatchRemote.ElapsedMilliseconds.ToString();
@@ -475,6 +476,11 @@ namespace ocr3
             }
             catch (Exception e)
             {
+                if (bLog)
+                {
+                    File.AppendAllText(fileLog, "Win10 OCR error in code:  " + e.ToString() + Environment.NewLine);
+                }
+                Environment.Exit(-20);                // "closing due to error while reading the image or writing the result"
                 return "Win10 OCR error in code:  " + e.ToString();
             }
 
