@@ -61,7 +61,6 @@ namespace ocr3
 
                 if (fileName == "get-installed-lng")
                 {
-                    var OCRLanguages = Windows.Media.Ocr.OcrEngine.AvailableRecognizerLanguages;
                     int langACount = Windows.Media.Ocr.OcrEngine.AvailableRecognizerLanguages.Count;
 
                     Windows.Globalization.Language[] tocrLangs = Windows.Media.Ocr.OcrEngine.AvailableRecognizerLanguages.ToArray();
@@ -70,7 +69,6 @@ namespace ocr3
                     var ocrlang = "";
                     var ocrlangshort = "";
                     var ocrscript = "";
-                    var ocrlangcode = "";
 
                     String ocrlangtag = "";
 
@@ -362,8 +360,8 @@ namespace ocr3
             // Windows image object
             var transform = new BitmapTransform
             {
-                ScaledHeight = resizeToSmaller ? Convert.ToUInt32(imgheight * Convert.ToInt32(1)) : Convert.ToUInt32(imgheight),
-                ScaledWidth = resizeToSmaller ? Convert.ToUInt32(imgwidth * Convert.ToInt32(1)) : Convert.ToUInt32(imgwidth)
+                ScaledHeight = resizeToSmaller ? Convert.ToUInt32(imgheight * 1) : Convert.ToUInt32(imgheight),
+                ScaledWidth = resizeToSmaller ? Convert.ToUInt32(imgwidth * 1) : Convert.ToUInt32(imgwidth)
             };
 
             var parsedResultBases = new List<ParserResult2>();
@@ -422,7 +420,7 @@ namespace ocr3
         {
             try 
             {
-                StorageFile file2 = await StorageFile.GetFileFromPathAsync(filePath);
+                StorageFile file = await StorageFile.GetFileFromPathAsync(filePath);
 
                 FileDetailsModel fileDetails = new FileDetailsModel()
                 {
@@ -435,7 +433,7 @@ namespace ocr3
 
                 stopwatchRemote.Start();
 
-                var pRes = ProcessImage(file2, fileDetails);
+                var pRes = ProcessImage(file, fileDetails);
 
                 var json = JsonConvert.SerializeObject(pRes, Formatting.Indented);
 
@@ -491,8 +489,8 @@ namespace ocr3
         {
             var engine = Windows.Media.Ocr.OcrEngine.TryCreateFromLanguage(new Windows.Globalization.Language("en-US"));
 
-            StorageFile file2 = await StorageFile.GetFileFromPathAsync(filePath);
-            var stream = await file2.OpenAsync(FileAccessMode.Read);
+            StorageFile file = await StorageFile.GetFileFromPathAsync(filePath);
+            var stream = await file.OpenAsync(FileAccessMode.Read);
             var decoder = await BitmapDecoder.CreateAsync(stream);
 
             var softwareBitmap = await decoder.GetSoftwareBitmapAsync();
