@@ -220,11 +220,11 @@ namespace OCRReaderDesktopApp.Accessor
                     return new List<FileDetailsModel>();
                 }
 
-                string cliendId = Settings.ClientId;
+                string clientId = Settings.ClientId;
                 using (HttpClient client = new HttpClient())
                 {
                     Logger.WriteInformationLog("Using the API 1 url: " + API1BaseURLToUse + " API 2 url: " + API2BaseURLToUse);
-                    Uri getTopUploadSlot = new Uri(API2BaseURLToUse + GetFileSlotPath + "?processingClientID=" + cliendId + "&EngineType=" + EngineType.Azure.ToString());
+                    Uri getTopUploadSlot = new Uri(API2BaseURLToUse + GetFileSlotPath + "?processingClientID=" + clientId + "&EngineType=" + EngineType.Azure.ToString());
                     HttpResponseMessage response = await client.GetAsync(getTopUploadSlot);
                     if (response.IsSuccessStatusCode)
                     {

@@ -24,7 +24,7 @@ namespace OCRReaderDesktopApp.Business
         {
             while (!worker.CancellationPending)
             {
-                List<FileDetailsModel> _allFilesGotFromServer = null;
+                List<FileDetailsModel> allFilesGotFromServer = null;
                 try
                 {
                     Logger.WriteInformationLog("Starting processing of files at: " + DateTime.Now.ToString());
@@ -33,16 +33,16 @@ namespace OCRReaderDesktopApp.Business
                         _Worker = worker;
                         UpdateProgress(false, "Checking for files at server ...", "Idle");
 
-                        _allFilesGotFromServer = APIAccessor.GetFileSlot(false).GetAwaiter().GetResult();
+                        allFilesGotFromServer = APIAccessor.GetFileSlot(false).GetAwaiter().GetResult();
 
-                        if (_allFilesGotFromServer != null && _allFilesGotFromServer.Count > 0)
+                        if (allFilesGotFromServer != null && allFilesGotFromServer.Count > 0)
                         {
                             UpdateProgress(false, "Got files from server for processing", "Processing", APIAccessor.API2BaseURLToUse);
-                            Logger.WriteInformationLog("Got " + _allFilesGotFromServer.Count + " files from the server for processing");
+                            Logger.WriteInformationLog("Got " + allFilesGotFromServer.Count + " files from the server for processing");
 
-                            for (int i = 0; i < _allFilesGotFromServer.Count; i++)
+                            for (int i = 0; i < allFilesGotFromServer.Count; i++)
                             {
-                                FileDetailsModel file = _allFilesGotFromServer[i];
+                                FileDetailsModel file = allFilesGotFromServer[i];
                                 if (file != null && file.Id > 0)
                                 {
                                     UpdateFileResultsModel updateFileResult = new UpdateFileResultsModel();
@@ -139,11 +139,11 @@ namespace OCRReaderDesktopApp.Business
                 {
                     Logger.WriteInformationLog("Fatal error occurred in processing the files. Restarting the process...");
                     Logger.WriteErrorLog(exc);
-                    if (_allFilesGotFromServer != null)
+                    if (allFilesGotFromServer != null)
                     {
-                        for (int i = 0; i < _allFilesGotFromServer.Count; i++)
+                        for (int i = 0; i < allFilesGotFromServer.Count; i++)
                         {
-                            FileDetailsModel file = _allFilesGotFromServer[i];
+                            FileDetailsModel file = allFilesGotFromServer[i];
                             try
                             {
                                 UpdateFileResultsModel updateFileResult = new UpdateFileResultsModel

@@ -25,7 +25,7 @@ namespace OCRReaderDesktopApp.Business
             {
                 try
                 {
-                    List<string> _allowedExtensions = Settings.AllowedExtensions.Split(',').ToList();
+                    List<string> allowedExtensions = Settings.AllowedExtensions.Split(',').ToList();
 
 
                     while (!worker.CancellationPending)
@@ -33,7 +33,7 @@ namespace OCRReaderDesktopApp.Business
                         _Worker = worker;
                         UpdateProgress(false, "Checking for files in local images folder ...", "Idle");
 
-                        QueryOptions queryOptions = new QueryOptions(CommonFileQuery.DefaultQuery, _allowedExtensions);
+                        QueryOptions queryOptions = new QueryOptions(CommonFileQuery.DefaultQuery, allowedExtensions);
                         IReadOnlyList<StorageFile> localFiles = ImagesFolder.CreateFileQueryWithOptions(queryOptions).GetFilesAsync(0, _maxNoOfFilesAtATime).AsTask().GetAwaiter().GetResult();
 
                         if (localFiles != null && localFiles.Count > 0)
@@ -50,7 +50,6 @@ namespace OCRReaderDesktopApp.Business
 
                                     string languageCode = CommonMethods.ExtractLanguageCodeFromFileName(fileNameWOExtension);
                                     bool isOverlayReq = CommonMethods.IsOverlayRequiredForFile(fileNameWOExtension);
-                                    string actualFileName = fileNameWOExtension.Split('#')[0];
                                     FileDetailsModel file = new FileDetailsModel();
                                     file.AllowedPages = 999;
                                     file.FilePath = sf.Path;

@@ -138,7 +138,6 @@ namespace OCRReaderDesktopApp.Helpers
                 if (i == 0)
                 {
                     result = ParseImage(bitmapImages[i], languageCode, isOverlayRequired, isOverlayAllowedByApp,0,isImageScaled,scalingFactor, isOneColumnOnly);
-                    result.TextOverlay = result.TextOverlay;
                     result.TextOverlay.Message = string.Empty;
                 }
                 else
@@ -194,7 +193,6 @@ namespace OCRReaderDesktopApp.Helpers
                 if (i == 0)
                 {
                     result = parserResults[i];
-                    result.TextOverlay = result.TextOverlay;
                     result.TextOverlay.Message = string.Empty;
                 }
                 else
