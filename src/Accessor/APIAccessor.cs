@@ -256,21 +256,10 @@ namespace OCRReaderDesktopApp.Accessor
 
         public static async Task<bool> UpdateFileResult(UpdateFileResultsModel updateFileResultModel, bool isSerializeFromFile)
         {
-            try
+            using (HttpClient client = new HttpClient())
             {
-                using (HttpClient client = new HttpClient())
-                {
-                    Uri updateFileURI = new Uri(API2BaseURLToUse + UpdateFileParseResultPath);
-                    (await client.PostAsync(updateFileURI, new StringContent(JsonConvert.SerializeObject(updateFileResultModel), Encoding.UTF8, "application/json"))).EnsureSuccessStatusCode();
-                }
-            }
-            catch (OutOfMemoryException)
-            {
-                throw;
-            }
-            catch (Exception)
-            {
-                throw;
+                Uri updateFileURI = new Uri(API2BaseURLToUse + UpdateFileParseResultPath);
+                (await client.PostAsync(updateFileURI, new StringContent(JsonConvert.SerializeObject(updateFileResultModel), Encoding.UTF8, "application/json"))).EnsureSuccessStatusCode();
             }
 
             return false;
